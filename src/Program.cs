@@ -25,7 +25,7 @@ namespace MeldaTor
             appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             torralio_dir_app_data = Path.Combine(appdata, "TORRALIOApp", "Temps_update");
             if (!Directory.Exists(torralio_dir_app_data)) Directory.CreateDirectory(torralio_dir_app_data);
-            DownloadUpdate();
+            if (CheckUpdateApp()) DownloadUpdate();
         }
         public static void DownloadUpdate()
         {
@@ -33,7 +33,7 @@ namespace MeldaTor
             downloader.DownloadStarted += Downloader_DownloadStarted;
             downloader.DownloadProgressChanged += Downloader_DownloadProgressChanged;
             downloader.DownloadFileCompleted += Downloader_DownloadFileCompleted;
-            string downloadUrl = "https://updates.example/Content/update.zip";
+            string downloadUrl = Environment.GetEnvironmentVariable("UPDATE_URL") ?? "https://updates.example/Content/update.zip";
             dir_file = Path.Combine(torralio_dir_app_data, "update.zip");
            var task= downloader.DownloadFileTaskAsync(downloadUrl, dir_file);
             task.Wait();
