@@ -44,6 +44,7 @@ namespace MeldaTor
         }
         static void Downloader_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null) return;
             Console.WriteLine();
             Console.WriteLine("Donwload hoàn thành");
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory);
@@ -69,7 +70,7 @@ namespace MeldaTor
             };
 
     
-            var archive = ZipArchive.Open(path, options);
+            using var archive = ZipArchive.Open(path, options);
             foreach (var entry in archive.Entries)
             {
                 entry.WriteToDirectory(path_ex, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });

@@ -35,6 +35,9 @@ public class UpdaterTests : IDisposable
         Environment.SetEnvironmentVariable("UPDATE_URL", "http://localhost:5000/Content/update.zip");
         typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
         Assert.Equal(content, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "データ", "更新.txt")));
+        Environment.SetEnvironmentVariable("UPDATE_URL", "http://localhost:5000/none");
+        File.Delete(Program.dir_file);
+        typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
     }
 
     [Fact]
