@@ -52,7 +52,6 @@ namespace MeldaTor
         }
         static void Downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            Int64 speed = Convert.ToInt64(e.BytesPerSecondSpeed);
             var per = Math.Round((double)e.ReceivedBytesSize / (double)e.TotalBytesToReceive * 100, 0);
             Console.Write("\r{0} %", "Tiến trình: " + per.ToString());
 

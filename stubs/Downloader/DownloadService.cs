@@ -2,7 +2,6 @@
 // It downloads for real with HttpClient.
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -13,7 +12,6 @@ namespace Downloader
 
     public class DownloadProgressChangedEventArgs : EventArgs
     {
-        public double BytesPerSecondSpeed { get; init; }
         public long ReceivedBytesSize { get; init; }
         public long TotalBytesToReceive { get; init; }
     }
@@ -34,7 +32,6 @@ namespace Downloader
                 response.EnsureSuccessStatusCode();
                 DownloadStarted?.Invoke(this, new DownloadStartedEventArgs());
                 long total = response.Content.Headers.ContentLength ?? -1, received = 0;
-                var clock = Stopwatch.StartNew();
                 using var body = await response.Content.ReadAsStreamAsync();
                 using var file = File.Create(fileName);
                 var buffer = new byte[81920];
@@ -42,8 +39,7 @@ namespace Downloader
                 {
                     await file.WriteAsync(buffer.AsMemory(0, read));
                     received += read;
-                    var speed = received / Math.Max(clock.Elapsed.TotalSeconds, 0.001);
-                    DownloadProgressChanged?.Invoke(this, new DownloadProgressChangedEventArgs { BytesPerSecondSpeed = speed, ReceivedBytesSize = received, TotalBytesToReceive = total });
+                    DownloadProgressChanged?.Invoke(this, new DownloadProgressChangedEventArgs { ReceivedBytesSize = received, TotalBytesToReceive = total });
                 }
             }
             catch (Exception e)
