@@ -47,12 +47,11 @@ namespace MeldaTor
             if (e.Cancelled || e.Error != null) return;
             Console.WriteLine();
             Console.WriteLine("Donwload hoàn thành");
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory);
-            Extract(dir_file, path);
+            Extract(dir_file, AppDomain.CurrentDomain.BaseDirectory);
         }
         static void Downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            var per = Math.Round((double)e.ReceivedBytesSize / (double)e.TotalBytesToReceive * 100, 0);
+            var per = Math.Round((double)e.ReceivedBytesSize / e.TotalBytesToReceive * 100, 0);
             Console.Write("\r{0} %", "Tiến trình: " + per.ToString());
 
         }
