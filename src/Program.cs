@@ -51,8 +51,8 @@ namespace MeldaTor
         }
         static void Downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            var per = Math.Round((double)e.ReceivedBytesSize / e.TotalBytesToReceive * 100, 0);
-            Console.Write("\r{0} %", "Tiến trình: " + per.ToString());
+            var percent = Math.Round((double)e.ReceivedBytesSize / e.TotalBytesToReceive * 100, 0);
+            Console.Write("\r{0} %", "Tiến trình: " + percent.ToString());
 
         }
         static void Extract(string path,string path_ex)
